@@ -1,17 +1,29 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
 
 namespace InstallerConsole.Tests
 {
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
-        private static string NewStore()
+        private readonly List<string> stores = new List<string>();
+
+        private string NewStore()
         {
             string store = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(store);
+            stores.Add(store);
             return store;
+        }
+
+        public void Dispose()
+        {
+            foreach (string store in stores)
+            {
+                Directory.Delete(store, true);
+            }
         }
 
         private static string Run(string store, string argument = "")
