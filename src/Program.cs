@@ -116,19 +116,21 @@ namespace InstallerConsole
                     Console.WriteLine("Anwendungsprotokoll " + LogName + " wurde erstellt.");
                 }
 
-                EventLog eventLog = new EventLog(LogName);
-                eventLog.Source = SourceName;
-                // 10240 KB caps the log at 10 MB.
-                eventLog.MaximumKilobytes = LogMaximumKilobytes;
-
-                if (eventLog.OverflowAction != OverflowAction.OverwriteAsNeeded)
+                using (EventLog eventLog = new EventLog(LogName))
                 {
-                    // The retention argument of 7 days is ignored by OverwriteAsNeeded; it only
-                    // applies to OverwriteOlder.
-                    eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
-                }
+                    eventLog.Source = SourceName;
+                    // 10240 KB caps the log at 10 MB.
+                    eventLog.MaximumKilobytes = LogMaximumKilobytes;
 
-                eventLog.WriteEntry("Welcome to Alarm-Info-Center!");
+                    if (eventLog.OverflowAction != OverflowAction.OverwriteAsNeeded)
+                    {
+                        // The retention argument of 7 days is ignored by OverwriteAsNeeded; it only
+                        // applies to OverwriteOlder.
+                        eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
+                    }
+
+                    eventLog.WriteEntry("Welcome to Alarm-Info-Center!");
+                }
             }
             catch (Exception e)
             {
