@@ -25,7 +25,7 @@ namespace InstallerConsole
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.UseShellExecute = true;
                 startInfo.WorkingDirectory = Environment.CurrentDirectory;
-                startInfo.FileName = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                startInfo.FileName = Assembly.GetExecutingAssembly().Location;
                 // The "runas" verb needs UseShellExecute set to true; it prompts for elevation and
                 // starts a new process, after which this instance ends without waiting.
                 startInfo.Verb = "runas";
@@ -38,7 +38,7 @@ namespace InstallerConsole
 
                 try
                 {
-                    System.Diagnostics.Process.Start(startInfo);
+                    Process.Start(startInfo);
                 }
                 catch
                 {
